@@ -1,0 +1,68 @@
+using Microsoft.Extensions.Logging;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
+
+namespace Moonlit.Npti
+{
+    public abstract class NptiObject
+    {
+        public NptiBag GetBag()
+        {
+            var bag = new NptiBag();
+            foreach (var property in GetType().GetProperties())
+            {
+                var value = property.GetValue(this);
+                if (value != null)
+                {
+                    bag[property.Name] = FormattableString.Invariant($"{value}");
+                }
+            }
+            return bag;
+        }
+    }
+
+    public class NptiBag : SortedDictionary<string, string>
+    {
+        public NptiBag() : base(StringComparer.Ordinal)
+        {
+        }
+
+        public string GetJson() { return JsonSerializer.Serialize(this); }
+
+        public NptiBag Sign(NptiBagSign sign)
+        {
+            var data = string.Join("&", this.Select(x => x.Key + "=" + x.Value));
+            this["sign"] = Convert.ToHexString(HMACSHA256.HashData(Encoding.UTF8.GetBytes(sign.Key), Encoding.UTF8.GetBytes(data)));
+            return this;
+        }
+    }
+
+    public class NptiBagSign
+    {
+        public NptiBagSign(string key)
+        {
+            Key = key;
+        }
+
+        public string Key { get; }
+    }
+
+    public interface INptiUrl
+    {
+        string Profile { get; }
+        string GetUrl(NptiBag bag);
+    }
+
+    public interface INptiPostClient
+    {
+        Task<NptiBag> PostAsync(NptiClientPostContext context);
+    }
+
+    public class NptiClientPostContext
+    {
+        public string Url { get; set; }
+        public NptiBag Bag { get; set; }
+        public ILogger Logger { get; set; }
+    }
+}
