@@ -65,4 +65,22 @@ namespace Moonlit.Npti
         public NptiBag Bag { get; set; }
         public ILogger Logger { get; set; }
     }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class NptiUrlAttribute : Attribute, INptiUrl
+    {
+        private readonly string _url;
+
+        public NptiUrlAttribute(string url)
+        {
+            _url = url;
+        }
+
+        public string Profile { get; set; }
+
+        public string GetUrl(NptiBag bag)
+        {
+            return _url + "?" + string.Join("&", bag.Select(x => x.Key + "=" + Uri.EscapeDataString(x.Value)));
+        }
+    }
 }
