@@ -1,4 +1,5 @@
 using Microsoft.Extensions.Logging;
+using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -24,9 +25,7 @@ namespace Moonlit.Npti
 
     public class NptiBag : SortedDictionary<string, string>
     {
-        public NptiBag() : base(StringComparer.Ordinal)
-        {
-        }
+        public NptiBag() : base(StringComparer.Ordinal) { }
 
         public string GetJson() { return JsonSerializer.Serialize(this); }
 
@@ -81,6 +80,16 @@ namespace Moonlit.Npti
         public string GetUrl(NptiBag bag)
         {
             return _url + "?" + string.Join("&", bag.Select(x => x.Key + "=" + Uri.EscapeDataString(x.Value)));
+        }
+    }
+
+    public class NptiHttpPostAttribute : Attribute, INptiPostClient
+    {
+        public async Task<NptiBag> PostAsync(NptiClientPostContext context)
+        {
+            using var http = new HttpClient();
+            var response = await http.PostAsync(context.Url, new StringContent(context.Bag.GetJson(), Encoding.UTF8, "application/json"));
+            return await response.EnsureSuccessStatusCode().Content.ReadFromJsonAsync<NptiBag>();
         }
     }
 }

@@ -4,11 +4,7 @@ namespace Moonlit.Utility
     {
         public static bool EqualsIgnoreCase(string a, string b, bool emptyIsNull)
         {
-            if (emptyIsNull && string.IsNullOrEmpty(a) && string.IsNullOrEmpty(b))
-            {
-                return true;
-            }
-            return string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+            return string.Equals(a, b, StringComparison.OrdinalIgnoreCase) || emptyIsNull && string.IsNullOrEmpty(a) && string.IsNullOrEmpty(b);
         }
     }
 }
