@@ -44,7 +44,7 @@ namespace Moonlit.Npti
 
         INptiUrl GetNptiUrl<TRequest>(NptiObject request)
         {
-            var attrs = request.GetType().GetTypeInfo().GetCustomAttributes()
+            var attrs = request.GetType().GetCustomAttributes()
                 .OfType<INptiUrl>().ToList();
 
             // An attribute matching the current environment wins; one with an empty Profile serves
@@ -92,9 +92,9 @@ namespace Moonlit.Npti
         {
             // Only the first transport attribute is used; any others on the type are ignored.
             var attrs =
-                request.GetType().GetTypeInfo().GetCustomAttributes()
+                request.GetType().GetCustomAttributes()
                 .OfType<INptiPostClient>()
-                .ToList().FirstOrDefault();
+                .FirstOrDefault();
 
             if (attrs == null)
             {
