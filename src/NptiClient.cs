@@ -91,16 +91,16 @@ namespace Moonlit.Npti
         INptiPostClient GetNptiPostClient<TRequest>(NptiObject request)
         {
             // Only the first transport attribute is used; any others on the type are ignored.
-            var attrs =
+            var postClient =
                 request.GetType().GetCustomAttributes()
                 .OfType<INptiPostClient>()
                 .FirstOrDefault();
 
-            if (attrs == null)
+            if (postClient == null)
             {
                 throw new NotSupportedException(typeof(TRequest).FullName + " has no " + nameof(INptiPostClient) + "  Attributes");
             }
-            return attrs;
+            return postClient;
         }
     }
 }
