@@ -85,10 +85,11 @@ namespace Moonlit.Npti
 
     public class NptiHttpPostAttribute : Attribute, INptiPostClient
     {
+        private static readonly HttpClient _http = new();
+
         public async Task<NptiBag> PostAsync(NptiClientPostContext context)
         {
-            using var http = new HttpClient();
-            var response = await http.PostAsync(context.Url, new StringContent(context.Bag.GetJson(), Encoding.UTF8, "application/json"));
+            var response = await _http.PostAsync(context.Url, new StringContent(context.Bag.GetJson(), Encoding.UTF8, "application/json"));
             return await response.EnsureSuccessStatusCode().Content.ReadFromJsonAsync<NptiBag>();
         }
     }
